@@ -1,0 +1,70 @@
+namespace DataAccess.ImportExport.Classes;
+
+using DataAccess.Fields.Model;
+using DataAccess.ImportExport.Model;
+
+public partial class ImportExportFunctions : IImportExportFunctions
+{
+    /// <summary>
+    /// Adds each field and its table or sub-table children to data.UnstructuredFields, skipping ids
+    /// already present, and returns the same data instance. A field that cannot be loaded aborts
+    /// the whole call.
+    /// </summary>
+    private async Task<ExportData> FieldsToUnstructedFieldList(ExportData data, List<FieldModel> fields)
+    {
+        try
+        {
+            foreach (var field in fields)
+            {
+                var baseField = await _fieldFunctions.GetFieldWithDetails(field);
+                if (baseField == null)
+                {
+                    throw new Exception($"Feld {field.Name} mit der Id {field.Id} konnte nicht gefunden werden.");
+                }
+
+                if (!ExistFieldInUnstructuredFields(data, field.Id))
+                {
+                    // When UnstructuredFields is null, nothing is added and no error is raised.
+                    data.UnstructuredFields?.Add(baseField);
+                }
+
+                if (field.Id_tbl_fieldTypes != (int)DataAccess.Models.Fields.FieldTypes.Table &&
+                    field.Id_tbl_fieldTypes != (int)DataAccess.Models.Fields.FieldTypes.SubTable)
+                {
+                    continue;
+                }
+
+                foreach (var f in baseField.Childs)
+                {
+                    // Table children are keyed by f.Field.Id, sub-table children by f.Id.
+                    if (field.Id_tbl_fieldTypes == (int)DataAccess.Models.Fields.FieldTypes.Table &&
+                        !ExistFieldInUnstructuredFields(data, f.Field.Id))
+                    {
+                        // A child with Id 0 cannot be looked up, so it is added as it stands.
+                        if (f.Field.Id != 0)
+                        {
+                            await ChildsToUnstructedFieldList(data, f.Field.Id);
+                        }
+                        else
+                        {
+                            data.UnstructuredFields?.Add(f.Field);
+                        }
+                    }
+                    else if (field.Id_tbl_fieldTypes == (int)DataAccess.Models.Fields.FieldTypes.SubTable &&
+                             !ExistFieldInUnstructuredFields(data, f.Id))
+                    {
+                        await ChildsToUnstructedFieldList(data, f.Id);
+                    }
+                }
+            }
+
+            return data;
+        }
+        catch (Exception ex)
+        {
+            // The exception is logged here and rethrown with its stack trace kept.
+            Console.WriteLine(ex);
+            throw;
+        }
+    }
+}

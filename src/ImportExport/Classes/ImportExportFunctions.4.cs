@@ -1,0 +1,5 @@
+namespace DataAccess.ImportExport.Classes;
+
+public partial class ImportExportFunctions : IImportExportFunctions
+{
+}
