@@ -1,5 +1,4 @@
 using DataAccess.BankAccounts.Model;
-using DataAccess.GlobalModel;
 
 namespace DataAccess.BankAccounts.Classes;
 

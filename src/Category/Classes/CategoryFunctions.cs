@@ -1,6 +1,5 @@
 using Dapper;
 using DataAccess.Category.Model;
-using DataAccess.ConfigModels;
 using DataAccess.Fields;
 using DataAccess.Fields.Model;
 using Microsoft.Extensions.Configuration;

@@ -16,7 +16,7 @@ public partial class ImportExportFunctions : IImportExportFunctions
         {
             foreach (var field in fields)
             {
-                var baseField = await _fieldFunctions.GetFieldWithDetails(field);
+                dynamic baseField = await _fieldFunctions.GetFieldWithDetails(field);
                 if (baseField == null)
                 {
                     throw new Exception($"Feld {field.Name} mit der Id {field.Id} konnte nicht gefunden werden.");

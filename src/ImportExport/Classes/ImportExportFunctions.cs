@@ -3,7 +3,6 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using DataAccess.Fields;
 using DataAccess.Fields.Model;
-using DataAccess.ImportExport.Interfaces;
 using DataAccess.ImportExport.Model;
 using DataAccess.NamingConvention;
 using DataAccess.Reports;
@@ -11,7 +10,7 @@ using DataAccess.Reports.Model;
 
 namespace DataAccess.ImportExport.Classes;
 
-public class ImportExportFunctions : IImportExportFunctions
+public partial class ImportExportFunctions : IImportExportFunctions
 {
     private readonly SqlDataAccess _db;
 
@@ -59,7 +58,7 @@ public class ImportExportFunctions : IImportExportFunctions
             return false;
         }
 
-        foreach (var unstructuredField in data.UnstructuredFields)
+        foreach (dynamic unstructuredField in data.UnstructuredFields)
         {
             if (unstructuredField.Id == searchForFieldId)
             {
@@ -68,26 +67,6 @@ public class ImportExportFunctions : IImportExportFunctions
         }
         
         return false;
-    }
-
-    /// <summary>
-    /// This walks three levels down from a chart: the charts found below searchForFieldId, then
-    /// their datasets, then the dataset entries. Only the datasets and entries are added. It does
-    /// nothing when UnstructuredFields is null.
-    /// </summary>
-    private async Task ChildsToUnstructedFieldList(ExportData data, int searchForFieldId)
-    {
-        List<FieldModel> charts = await _fieldFunctions.GetChildFieldsByParentFieldId(searchForFieldId);
-        foreach (var chart in charts)
-        {
-            List<FieldModel> datasets = await _fieldFunctions.GetChildFieldsByParentFieldId(chart.Id);
-            data.UnstructuredFields?.AddRange(datasets);
-            foreach (var dataset in datasets)
-            {
-                List<FieldModel> dataEntries = await _fieldFunctions.GetChildFieldsByParentFieldId(dataset.Id);
-                data.UnstructuredFields?.AddRange(dataEntries);
-            }
-        }
     }
 
     public async Task ImportHreFile(Stream file, ExportType exportType, bool copyFields = false)
@@ -148,7 +127,7 @@ public class ImportExportFunctions : IImportExportFunctions
                             await ImportReports(importData, copyFields);
                             break;
                         case ExportType.Field:
-                            await ImportFields(importData);
+                            await ImportFields(importData, copyFields);
                             break;
                         default:
                             throw new Exception("Der Exporttyp konnte nicht ermittelt werden.");
@@ -260,12 +239,12 @@ public class ImportExportFunctions : IImportExportFunctions
         }
     }
 
-    private async Task ImportFields(ExportConfiguration importData)
+    private async Task ImportFields(ExportConfiguration importData, bool copyFields = false)
     {
         _db.BeginOrUseTransaction();
         try
         {
-            await ImportFieldsHandler(importData);
+            await ImportFieldsHandler(importData, copyFields);
             _db.Commit();
         }
         catch (Exception e)
@@ -282,79 +261,119 @@ public class ImportExportFunctions : IImportExportFunctions
 
         // With no fields, an empty map is returned. A report that still references fields then
         // fails at the lookup in ImportReports.
-        if (importData.Data.UnsortedFields?.Count == 0 || importData.Data.UnsortedFields == null)
+        if (importData.Data.UnstructuredFields?.Count == 0 || importData.Data.UnstructuredFields == null)
         {
             return fieldIdReferences;
         }
 
-        foreach (var unsortedField in importData.Data.UnsortedFields)
+        // Formula rows and group members name other fields of the file by their exported ids. A
+        // field waits until every field that it names has been created, and is tried again in the
+        // next pass, the way SortFields orders deletes.
+        List<object> waitingFields = importData.Data.UnstructuredFields;
+        while (waitingFields.Count > 0)
         {
-            FieldModel? createdField = null;
-            
-            if (unsortedField == null)
+            List<object> notCreatedFields = new();
+
+            foreach (var unstructuredField in waitingFields)
+            {
+                FieldModel? createdField = null;
+
+                if (unstructuredField == null)
+                {
+                    _db.Rollback();
+                    throw new Exception("Ein Nullwert befindet sich in der Feldliste.");
+                }
+
+                JsonElement rawField = (JsonElement)unstructuredField;
+                FieldModel field = TryConvertTo<FieldModel>(rawField);
+
+                // The blank entry of an operator-only formula row, and a field listed twice,
+                // create nothing.
+                if (field.Id == 0 || fieldIdReferences.ContainsKey(field.Id))
+                {
+                    continue;
+                }
+
+                FieldTypeZeroModel? formula = field.Id_tbl_fieldTypes == 0 ? TryConvertTo<FieldTypeZeroModel>(rawField) : null;
+                FieldTypeEightModel? group = field.Id_tbl_fieldTypes == 8 ? TryConvertTo<FieldTypeEightModel>(rawField) : null;
+                IEnumerable<int> namedFieldIds = formula?.Childs.Select(c => c.Field.Id).Where(id => id != 0) ?? group?.Childs.Select(c => c.Id) ?? [];
+
+                if (!namedFieldIds.All(fieldIdReferences.ContainsKey))
+                {
+                    notCreatedFields.Add(unstructuredField);
+                    continue;
+                }
+
+                if (await _fieldFunctions.CheckIfFieldNameExist(field.Name))
+                {
+                    field.Name = copyFields
+                        ? _namingConventionService.AddDefaultCopiedSuffix(field.Name)
+                        : _namingConventionService.AddDefaultImportSuffix(field.Name);
+                }
+
+                // Field types outside the cases below are skipped with continue and get no entry in
+                // the id map.
+                switch (field.Id_tbl_fieldTypes)
+                {
+                    case 0:
+                        // A row without a field stays an operator-only row: CreateFieldFields
+                        // stores -1 as one.
+                        createdField = await _fieldFunctions.CreateFieldTypeZero(field.Name, field.Description, field.CustomRow, field.PreviousValue,
+                            formula!.TypeZeroConfig.Cumulate,
+                            formula.Childs.Select(c => new TypeZeroChild { Operator = c.Operator, Field = new FieldModel { Id = c.Field.Id == 0 ? -1 : fieldIdReferences[c.Field.Id] } }).ToList());
+                        break;
+                    case 1:
+                        createdField = await _fieldFunctions.CreateFieldTypeOne(field.Name, field.Description, field.CustomRow, field.PreviousValue,
+                            TryConvertTo<FieldTypeOneModel>(rawField).Value);
+                        break;
+                    case 2:
+                        createdField = await _fieldFunctions.CreateFieldTypeTwo(field.Name, field.Description, field.CustomRow, field.PreviousValue,
+                            TryConvertTo<FieldTypeTwoModel>(rawField).Id_unterkategorien);
+                        break;
+                    case 3:
+                        createdField = await _fieldFunctions.CreateFieldTypeThree(field.Name, field.Description, field.CustomRow, field.PreviousValue,
+                            TryConvertTo<FieldTypeThreeModel>(rawField).Id_betriebszweige_hauptkategorien);
+                        break;
+                    case 4:
+                        createdField = await _fieldFunctions.CreateFieldTypeFour(field.Name, field.Description, field.CustomRow, field.PreviousValue,
+                            TryConvertTo<FieldTypeFourModel>(rawField).Id_betriebszweige);
+                        break;
+                    case 5:
+                        createdField = await _fieldFunctions.CreateFieldTypeFive(field.Name, field.Description, field.CustomRow, field.PreviousValue,
+                            TryConvertTo<FieldTypeFiveModel>(rawField).Values);
+                        break;
+                    case 6:
+                        createdField = await _fieldFunctions.CreateFieldTypeSix(field.Name, field.Description, field.CustomRow, field.PreviousValue,
+                            TryConvertTo<FieldTypeSixModel>(rawField).Id_konten);
+                        break;
+                    case 7:
+                        createdField = await _fieldFunctions.CreateFieldTypeSeven(field.Name, field.Description, field.CustomRow, field.PreviousValue);
+                        break;
+                    case 8:
+                        createdField = await _fieldFunctions.CreateFieldTypeEight(field.Name, field.Description, field.CustomRow, field.PreviousValue,
+                            group!.Childs.Select(c => new FieldModel { Id = fieldIdReferences[c.Id] }).ToList(), group.DisplaySum);
+                        break;
+                    case 9:
+                        createdField = await _fieldFunctions.CreateFieldTypeNine(field.Name, field.Description, field.CustomRow, field.PreviousValue);
+                        break;
+                    default:
+                        continue;
+                }
+
+                if (createdField != null)
+                {
+                    fieldIdReferences.Add(field.Id, createdField.Id);
+                }
+            }
+
+            // A pass that creates nothing leaves fields that name a field the file does not hold.
+            if (notCreatedFields.Count == waitingFields.Count)
             {
                 _db.Rollback();
-                throw new Exception("Ein Nullwert befindet sich in der Feldliste.");
+                throw new Exception("Felder der Datei verweisen auf Felder, die nicht in der Datei stehen.");
             }
 
-            if (await _fieldFunctions.ExistsFieldByName(unsortedField.Name))
-            {
-                unsortedField.Name = _namingConventionService.AddDefaultImportSuffix(unsortedField.Name);
-            }
-
-            // Field types outside the cases below are skipped with continue and get no entry in
-            // the id map.
-            switch ((FieldType)unsortedField.IdGrafanaType)
-            {
-                case FieldType.TimeSeries:
-                    int timeSeriesId = await _fieldFunctions.CreateTimeseriesAsync(unsortedField.ChartTitle, unsortedField.Query, unsortedField.IdGrafanaType, copyFields, unsortedField.ChartLegend, unsortedField.HasUserDefinedConfig);
-                    createdField = await _fieldFunctions.GetTimeSeriesById(timeSeriesId);
-                    break;
-                
-                case FieldType.Stat:
-                    StatModel statField = TryConvertTo<StatModel>(unsortedField);
-                    int statId = await _fieldFunctions.CreateStatFieldAsync(statField.Name, statField.Query, unsortedField.IdGrafanaType, copyFields);
-                    createdField = await _fieldFunctions.GetStatFieldById(statId);
-                    break;
-
-                case FieldType.Chart_Bar:
-                case FieldType.Chart_Line:
-                case FieldType.Chart_Radar:
-                case FieldType.Chart_Doughnut:
-                    ChartjsModel chartjs = TryConvertTo<ChartjsModel>(unsortedField);
-                    int chartjsId = await _fieldFunctions.CreateChartjsAsync(chartjs.Name, chartjs.Query, unsortedField.IdGrafanaType, copyFields, chartjs.ChartjsChartType, chartjs.HasUserDefinedConfig);
-
-                    if (ExistFieldInUnstructuredFields(importData.Data, unsortedField.Id))
-                    {
-                        // Datasets are looked up by ParentFieldId, compared against the newly
-                        // created chart id rather than the exported one. The dataset entries below
-                        // are matched by the exported dataset id.
-                        List<dynamic> dataSets = importData.Data.UnstructuredFields.Where(f => f.ParentFieldId == chartjsId).ToList();
-                        foreach (var dataset in dataSets)
-                        {
-                            int datasetId = await _fieldFunctions.CreateChartjsDatasetAsync(dataset.Name, chartjsId, dataset.DataType!.Value);
-                            await _fieldFunctions.UpdateChartjsDatasetConfig(datasetId, dataset.ChartjsDataset!);
-
-                            List<dynamic> datasetEntries = importData.Data.UnstructuredFields.Where(f => f.ParentFieldId == dataset.Id).ToList();
-                            foreach (var datasetEntry in datasetEntries)
-                            {
-                                await _fieldFunctions.CreateChartjsDatasetEntryAsync(datasetEntry.Name, datasetEntry.ChartjsData!, datasetId, false);
-                            }
-                        }
-                    }
-
-                    createdField = await _fieldFunctions.GetChartjsById(chartjsId);
-                    break;
-
-                default:
-                    continue;
-            }
-
-            if (createdField != null)
-            {
-                // Add throws on a duplicate exported id, which aborts and rolls back the import.
-                fieldIdReferences.Add(unsortedField.Id, createdField.Id);
-            }
+            waitingFields = notCreatedFields;
         }
 
         return fieldIdReferences;
@@ -401,11 +420,10 @@ public class ImportExportFunctions : IImportExportFunctions
             fieldsToExport.UnionWith(await _fieldFunctions.GetAllRelatedFieldsByReportId(report.Id));
         }
         
-        // Passing new(null, null) leaves the export lists null. The null-conditional adds in
-        // BuildFields and BuildReports then add nothing to those lists.
+        // Passing new(null, null) starts both export lists empty; BuildReports fills them.
         ExportData? data = await BuildReports(reports, fieldsToExport.ToList(), new (null, null));
 
-        return new DownloadExportDataModel(fileType: "report", json: GetExportConfig(Version, data));
+        return new DownloadExportDataModel(fileName: "report", jsonData: GetExportConfig(Version, data));
     }
     
     public async Task<DownloadExportDataModel> GetExportFieldData(List<int> fieldIds, List<int>? removeAfterExportIds)
@@ -439,13 +457,13 @@ public class ImportExportFunctions : IImportExportFunctions
     {
         ExportData? data = await BuildFields(fields, new(null, null));
         
-        return new DownloadExportDataModel(fileType: "field", json: GetExportConfig(Version, data));
+        return new DownloadExportDataModel(fileName: "field", jsonData: GetExportConfig(Version, data));
     }
 
     private async Task<ExportData> BuildReports(List<ReportModel> reports, List<FieldModel> fields, ExportData data)
     {
-        // Chart children are gathered into UnstructuredFields and are not placed in the flat field
-        // list. Import uses that split to rebuild the chart hierarchy.
+        // Each field goes into UnstructuredFields with its type's details, followed by the fields
+        // it names. Import creates them from there.
         await BuildFields(fields, data);
 
         foreach (var report in reports)
@@ -459,27 +477,7 @@ public class ImportExportFunctions : IImportExportFunctions
     
     private async Task<ExportData> BuildFields(List<FieldModel> fields, ExportData data)
     {
-        foreach (var field in fields)
-        {
-            switch ((FieldType)field.IdGrafanaType)
-            {
-                case FieldType.TimeSeries:
-                    break;
-
-                case FieldType.Stat:
-                    break;
-
-                case FieldType.Chart_Bar:
-                case FieldType.Chart_Line:
-                case FieldType.Chart_Radar:
-                case FieldType.Chart_Doughnut:
-                    await ChildsToUnstructedFieldList(data, field.Id);
-                    break;
-            }
-        }
-        data.UnsortedFields?.AddRange(fields);
-
-        return data;
+        return await FieldsToUnstructedFieldList(data, fields);
     }
 
     public async Task<RenamingResult> CleanNamingOfReportAndFields()
