@@ -282,15 +282,18 @@ public class FieldFunctions: IFieldFunctions
         {
             foreach (dynamic child in field.Childs)
             {
-                // A type 0 child whose formula row has no field holds a null Field, so reading
-                // child.Field.Id throws at runtime through dynamic.
-                await GetFieldsRecursive(child.GetType().GetProperty("Field") != null ? child.Field.Id : child.Id, 
-                                         fieldList);
+                // An operator-only formula row has no field (Id 0) and is passed over, the way
+                // SortFields counts it as resolved.
+                int childId = child.GetType().GetProperty("Field") != null ? child.Field.Id : child.Id;
+                if (childId > 0)
+                {
+                    await GetFieldsRecursive(childId, fieldList);
+                }
             }
         }
     }
 
-    public async Task<int> GetReportFieldIndex(int reportId, int fieldId)
+    public async Task<int> GetReportFieldIndex(int fieldId, int reportId)
     {
         var sql = "select `index` from tbl_reports_fields where id_tbl_reports = @reportId and id_tbl_fields = @fieldId";
         var result = await _db.LoadData<int,object>(sql, new { reportId, fieldId });
@@ -680,8 +683,12 @@ public class FieldFunctions: IFieldFunctions
             {
                 foreach (dynamic child in field.Childs)
                 {
-                    await GetRelatedFieldsRecursive(child.GetType().GetProperty("Field") != null ? child.Field.Id : child.Id, 
-                                                    fields);
+                    // An operator-only formula row has no field (Id 0) and is passed over.
+                    int childId = child.GetType().GetProperty("Field") != null ? child.Field.Id : child.Id;
+                    if (childId > 0)
+                    {
+                        await GetRelatedFieldsRecursive(childId, fields);
+                    }
                 }
             }
             
@@ -1048,10 +1055,7 @@ public class FieldFunctions: IFieldFunctions
 
     public async Task<FieldTypeOneModel> CreateFieldTypeOne(FieldTypeOneModel f)
     {
-        // Completes at once and only logs the model. Nothing is stored.
-        await Task.Delay(0);
-        Console.WriteLine("f: " + f);
-        return f;
+        return await CreateFieldTypeOne(f.Name, f.Description, f.CustomRow, f.PreviousValue, f.Value);
     }
     public async Task<FieldTypeOneModel> CreateFieldTypeOne(string name, string description, string customRow, bool previousValue, decimal value)
     {
@@ -1141,9 +1145,7 @@ public class FieldFunctions: IFieldFunctions
 
     public async Task<FieldTypeTwoModel> CreateFieldTypeTwo(FieldTypeTwoModel f)
     {
-        await Task.Delay(0);
-        Console.WriteLine("f: " + f);
-        return f;
+        return await CreateFieldTypeTwo(f.Name, f.Description, f.CustomRow, f.PreviousValue, f.Id_unterkategorien);
     }
     public async Task<FieldTypeTwoModel> CreateFieldTypeTwo(string name, string description, string customRow, bool previousValue, int value)
     {
@@ -1289,9 +1291,7 @@ public class FieldFunctions: IFieldFunctions
 
     public async Task<FieldTypeThreeModel> CreateFieldTypeThree(FieldTypeThreeModel f)
     {
-        await Task.Delay(0);
-        Console.WriteLine("f: " + f);
-        return f;
+        return await CreateFieldTypeThree(f.Name, f.Description, f.CustomRow, f.PreviousValue, f.Id_betriebszweige_hauptkategorien);
     }
     public async Task<FieldTypeThreeModel> CreateFieldTypeThree(string name, string description, string customRow, bool previousValue, int value)
     {
@@ -1421,9 +1421,7 @@ public class FieldFunctions: IFieldFunctions
 
     public async Task<FieldTypeFourModel> CreateFieldTypeFour(FieldTypeFourModel f)
     {
-        await Task.Delay(0);
-        Console.WriteLine("f: " + f);
-        return f;
+        return await CreateFieldTypeFour(f.Name, f.Description, f.CustomRow, f.PreviousValue, f.Id_betriebszweige);
     }
     public async Task<FieldTypeFourModel> CreateFieldTypeFour(string name, string description, string customRow, 
                                                               bool previousValue, int value)
@@ -1618,9 +1616,8 @@ public class FieldFunctions: IFieldFunctions
 
     public async Task<FieldTypeFiveModel> CreateFieldTypeFive(FieldTypeFiveModel f, bool withValueProperty = true)
     {
-        await Task.Delay(0);
-        Console.WriteLine("f: " + f);
-        return f;
+        // Basic data only: the values come through UpdateFieldTypeFive.
+        return await CreateFieldTypeFive(f.Name, f.Description, f.CustomRow, f.PreviousValue, [], withValueProperty);
     }
     
     public async Task<FieldTypeFiveModel> CreateFieldTypeFive(string name, string description, string customRow, 
@@ -1734,9 +1731,7 @@ public class FieldFunctions: IFieldFunctions
 
     public async Task<FieldTypeSixModel> CreateFieldTypeSix(FieldTypeSixModel f)
     {
-        await Task.Delay(0);
-        Console.WriteLine("f: " + f);
-        return f;
+        return await CreateFieldTypeSix(f.Name, f.Description, f.CustomRow, f.PreviousValue, f.Id_konten);
     }
     public async Task<FieldTypeSixModel> CreateFieldTypeSix(string name, string description, string customRow, 
                                                             bool previousValue, string idKonten)
@@ -1835,9 +1830,7 @@ public class FieldFunctions: IFieldFunctions
     
     public async Task<FieldModel> CreateFieldTypeSeven(FieldModel f)
     {
-        await Task.Delay(0);
-        Console.WriteLine("f: " + f);
-        return f;
+        return await CreateFieldTypeSeven(f.Name, f.Description, f.CustomRow, f.PreviousValue);
     }
     public async Task<FieldModel> CreateFieldTypeSeven(string name, string description, string customRow, 
                                                        bool previousValue)
@@ -1916,9 +1909,8 @@ public class FieldFunctions: IFieldFunctions
     
     public async Task<FieldTypeEightModel> CreateFieldTypeEight(FieldTypeEightModel f)
     {
-        await Task.Delay(0);
-        Console.WriteLine("f: " + f);
-        return f;
+        // Basic data and config only: the members come through UpdateFieldTypeEight.
+        return await CreateFieldTypeEight(f.Name, f.Description, f.CustomRow, f.PreviousValue, [], f.DisplaySum);
     }
     public async Task<FieldTypeEightModel> CreateFieldTypeEight(string name, string description, string customRow, 
                                                                 bool previousValue,
@@ -2128,9 +2120,7 @@ public class FieldFunctions: IFieldFunctions
     
     public async Task<FieldModel> CreateFieldTypeNine(FieldModel f)
     {
-        await Task.Delay(0);
-        Console.WriteLine("f: " + f);
-        return f;
+        return await CreateFieldTypeNine(f.Name, f.Description, f.CustomRow, f.PreviousValue);
     }
     public async Task<FieldModel> CreateFieldTypeNine(string name, string description, string customRow, 
                                                       bool previousValue)
