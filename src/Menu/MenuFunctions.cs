@@ -41,8 +41,7 @@ namespace DataAccess.Menu
             catch (Exception e)
             {
                 Console.WriteLine(e);
-                // The message speaks of deleting although this method creates.
-                throw new Exception("Fehler beim Löschen des Menu: " + e.Message);
+                throw new Exception("Fehler beim Erstellen des Menu: " + e.Message);
             }
         }
 
@@ -103,7 +102,7 @@ namespace DataAccess.Menu
             catch (Exception e)
             {
                 Console.WriteLine(e);
-                throw new Exception("Fehler beim Löschen der Menüpunkte aus der Tabelle: " + e.Message);
+                throw new Exception("Fehler beim Erstellen der Menüpunkte in der Tabelle: " + e.Message);
             }
         }
 
