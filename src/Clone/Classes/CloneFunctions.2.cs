@@ -9,12 +9,18 @@ public partial class CloneFunctions : ICloneFunctions{
     /// <summary>
     /// Copies one field and, for type 0 and 8, its children first. references maps source id to new
     /// id and is shared across the whole recursion, so a child already copied is never copied
-    /// again. typeZeroSolved maps a new type 0 field id to the child ids already written as value
-    /// rows.
+    /// again. typeZeroSolved maps a new type 0 field id to the indexes of the value rows already
+    /// written.
     /// </summary>
     public async Task CloneField(int fieldId, Dictionary<int,int> references, Dictionary<int, List<int>> typeZeroSolved, CloneOptions? options){ // options ist optional (kann auch null sein)
         try{
             await Task.Delay(0);
+            // An id of 0 is an operator-only formula row: it is recorded as mapping to 0 and
+            // nothing else is created for it. Callers check references first, so it is added once.
+            if(fieldId == 0){
+                references.Add(fieldId, 0);
+                return;
+            }
             dynamic? field = await _fieldFunctions.GetFieldWithDetails(fieldId);
             // Types 0 and 8 point at other fields, so those children must be copied before this
             // field. Their new ids have to be in references before the value rows further down can
@@ -40,12 +46,6 @@ public partial class CloneFunctions : ICloneFunctions{
                 field.Name = _namingConventionService.AddDefaultCopiedSuffix(field.Name);
             }
 
-            // An id of 0 is recorded as mapping to 0 and nothing else is created for it. A second
-            // field with id 0 would make Add throw on the duplicate key.
-            if(field.Id == 0){
-                references.Add(field.Id, 0);
-                return;
-            }
             // The guard keeps a field reached twice through the recursion from getting a second
             // new row.
             if(!references.ContainsKey(field.Id)){
@@ -128,11 +128,11 @@ public partial class CloneFunctions : ICloneFunctions{
                             if(!typeZeroSolved.ContainsKey(references[convertedFieldZero.Id])){
                                 typeZeroSolved.Add(references[convertedFieldZero.Id], new List<int>());
                             }
-                            if(!typeZeroSolved[references[convertedFieldZero.Id]].Exists(t => t == convertedFieldZero.Childs[i].Field.Id)){
+                            if(!typeZeroSolved[references[convertedFieldZero.Id]].Exists(t => t == i)){
                                 // i is the child's position in the source list, so row order
                                 // follows the source even when rows are skipped.
                                 await _fieldFunctions.CreateFieldTypeZeroValueRow(references[convertedFieldZero.Id], i, convertedFieldZero.Childs[i]);
-                                typeZeroSolved[references[convertedFieldZero.Id]].Add(convertedFieldZero.Childs[i].Field.Id);
+                                typeZeroSolved[references[convertedFieldZero.Id]].Add(i);
                             }
                         }
                     }else{

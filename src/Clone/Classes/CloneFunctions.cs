@@ -54,9 +54,13 @@ namespace DataAccess.Clone.Classes
                 // clone field recursively
                 foreach (var reportfield in reportFields)
                 {
-                    // fieldReferences is shared across all fields of the report, so a child used
-                    // by several fields is cloned only once.
-                    await ProcessCloneField(reportfield.Id, fieldReferences, new Dictionary<int, List<int>>(), options);
+                    // fieldReferences is shared across all fields of the report, so a field used
+                    // by several fields, or already cloned as a row or member of one, is cloned
+                    // only once.
+                    if (!fieldReferences.ContainsKey(reportfield.Id))
+                    {
+                        await ProcessCloneField(reportfield.Id, fieldReferences, new Dictionary<int, List<int>>(), options);
+                    }
                 }
 
                 // fetch report
