@@ -48,6 +48,25 @@ public abstract class DatabaseTest
         return conn.ExecuteScalar<int>("SELECT LAST_INSERT_ID();");
     }
 
+    /// <summary>Branch "Ackerbau" with main category "Erlöse" and its subcategories "Weizen" (K1) and "Gerste" (K2).</summary>
+    protected record Categories(int Branch, int MainCategory, int Link, int Wheat, int Barley);
+
+    protected static Categories SeedCategories(string branchName = "Ackerbau", int bzId = 10)
+    {
+        var branch = Insert("INSERT INTO betriebszweige(BZ_ID, Betriebszweig) VALUES (@bzId, @branchName)", new { bzId, branchName });
+        var main = Insert("INSERT INTO hauptkategorien(HK_ID, hauptkategorie) VALUES ('H1', 'Erlöse')");
+        var link = Insert("INSERT INTO betriebszweige_hauptkategorien(id_betriebszweige, id_hauptkategorien) VALUES (@branch, @main)", new { branch, main });
+        const string sub = "INSERT INTO unterkategorien(unterkategorie, kategorie_ID, id_betriebszweige_hauptkategorien) VALUES (@name, @category, @link)";
+        var wheat = Insert(sub, new { name = "Weizen", category = "K1", link });
+        var barley = Insert(sub, new { name = "Gerste", category = "K2", link });
+        return new Categories(branch, main, link, wheat, barley);
+    }
+
+    /// <summary>A booking (transaktionen row) on account "DE01", optionally in a subcategory and a period.</summary>
+    protected static int Booking(string date, decimal amount, string? category, int? period = null, string account = "DE01", bool? manual = false) =>
+        Insert("INSERT INTO transaktionen(Buchdatum, Betrag, Unterkateg, id_tbl_periods, Kontonumme, Manuell) VALUES (@date, @amount, @category, @period, @account, @manual)",
+            new { date, amount, category, period, account, manual });
+
     /// <summary>Reads stored rows back as they are in the database.</summary>
     protected static List<T> Rows<T>(string sql, object? parameters = null)
     {
