@@ -23,4 +23,24 @@ public class MenuTests : DatabaseTest
         Assert.Equal("/b", menu[1].Path);
         Assert.Equal("i-b", menu[1].Icon);
     }
+
+    [Fact]
+    public async Task UpdateMenu_ReplacesItems_DeleteCompleteMenu_EmptiesIt()
+    {
+        await _menu.CreateMenu([Item("a", 0), Item("b", 1)]);
+
+        await _menu.UpdateMenu([Item("x", 1), Item("y", 0)]);
+        Assert.Equal(["y", "x"], (await _menu.GetMenu()).Select(m => m.Name));
+
+        await _menu.DeleteCompleteMenu();
+        Assert.Empty(await _menu.GetMenu());
+    }
+
+    [Fact]
+    public async Task CreateMenu_ReportsAFailedInsertAsCreating()
+    {
+        var error = await Assert.ThrowsAsync<Exception>(() => _menu.CreateMenu([Item(new string('x', 300), 0)]));
+
+        Assert.StartsWith("Fehler beim Erstellen des Menu: Fehler beim Erstellen der Menüpunkte", error.Message);
+    }
 }
