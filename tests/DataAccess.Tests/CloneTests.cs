@@ -43,10 +43,6 @@ public class CloneTests : DatabaseTest
         return (report, formula);
     }
 
-    /// <summary>A formula's rows as operator and child name, read back from the database.</summary>
-    private static List<(string, string?)> FormulaRows(int fieldId) => Rows<(string, string?)>(
-        "SELECT ff.operator, f.name FROM tbl_fields_fields ff LEFT JOIN tbl_fields f ON ff.child = f.ID WHERE ff.father = @fieldId ORDER BY ff.`index`", new { fieldId });
-
     [Fact]
     public async Task CloneReport_ClonesEveryFieldOnce_WithRowsMembersFormatsAndTimespans()
     {

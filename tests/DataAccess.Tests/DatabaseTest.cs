@@ -67,6 +67,10 @@ public abstract class DatabaseTest
         Insert("INSERT INTO transaktionen(Buchdatum, Betrag, Unterkateg, id_tbl_periods, Kontonumme, Manuell) VALUES (@date, @amount, @category, @period, @account, @manual)",
             new { date, amount, category, period, account, manual });
 
+    /// <summary>A formula's rows as operator and child name, in their order.</summary>
+    protected static List<(string, string?)> FormulaRows(int fieldId) => Rows<(string, string?)>(
+        "SELECT ff.operator, f.name FROM tbl_fields_fields ff LEFT JOIN tbl_fields f ON ff.child = f.ID WHERE ff.father = @fieldId ORDER BY ff.`index`", new { fieldId });
+
     /// <summary>Reads stored rows back as they are in the database.</summary>
     protected static List<T> Rows<T>(string sql, object? parameters = null)
     {

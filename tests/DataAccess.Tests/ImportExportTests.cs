@@ -62,10 +62,7 @@ public class ImportExportTests : DatabaseTest
 
     private static MemoryStream Zip(DownloadExportDataModel export) => Zip((export.FileName, export.JsonData));
 
-    /// <summary>A formula's rows as operator and child name, and a group's members by name.</summary>
-    private static List<(string, string?)> FormulaRows(int fieldId) => Rows<(string, string?)>(
-        "SELECT ff.operator, f.name FROM tbl_fields_fields ff LEFT JOIN tbl_fields f ON ff.child = f.ID WHERE ff.father = @fieldId ORDER BY ff.`index`", new { fieldId });
-
+    /// <summary>A group's members by name, in their order.</summary>
     private static List<string> Members(int fieldId) => Rows<string>(
         "SELECT f.name FROM tbl_fieldsTypeEight e JOIN tbl_fields f ON e.id_tbl_fields = f.ID WHERE e.typeEightField = @fieldId ORDER BY e.`index`", new { fieldId });
 
