@@ -65,6 +65,15 @@ public class CategoryTests : DatabaseTest
     }
 
     [Fact]
+    public async Task SortedTrees_ForAMainCategorySharedByTwoBranches_FollowTheLinksBranch()
+    {
+        Assert.Equal(["Ackerbau[Erlöse(Weizen,Gerste)]", "Forst[Erlöse(Holz),Kosten(Benzin,Dünger)]"],
+            Shape(await _categories.GetCategoryTreeSortedBySubCategoryIdSearch(_wheat)));
+        Assert.Equal(["Forst[Erlöse(Holz),Kosten(Benzin,Dünger)]", "Ackerbau[Erlöse(Gerste,Weizen)]"],
+            Shape(await _categories.GetCategoryTreeSortedByMainCategoryIdSearch(_forestRevenue)));
+    }
+
+    [Fact]
     public async Task Lookups_ReturnBranchesMainAndSubcategories()
     {
         Assert.Equal([("Ackerbau", 10), ("Forst", 20)], (await _categories.GetIndustrySegments()).Select(i => (i.IndustrySegmentName, i.BzId)));

@@ -103,11 +103,11 @@ public class CategoryFunctions : ICategoryFunctions
             // The helper lookups throw unless exactly one row matches, so an unknown subcategory
             // Id ends in an exception rather than an unsorted tree.
             var mainCategory = await GetMainCategoryBySubCategoryId(subCategoryId);
-            var selectedIndustrySegment = await GetIndustrySegmentByMainCategoryId(mainCategory.Id);
 
-            // Matching is by Id. If a node is not in the tree, moving stops at that level and the
-            // tree is returned with the levels above it already reordered.
-            var topItemIndustrySegment = tree.IndustrySegments.FirstOrDefault(iSTree => iSTree.Id == selectedIndustrySegment.Id);
+            // The branch and the main category are the ones holding the link BhId; the
+            // subcategory is matched by Id. If a node is not in the tree, moving stops at that
+            // level and the tree is returned with the levels above it already reordered.
+            var topItemIndustrySegment = tree.IndustrySegments.FirstOrDefault(iSTree => iSTree.MainCategories.Any(mc => mc.BhId == mainCategory.BhId));
             if (topItemIndustrySegment != null)
             {
                 // Remove then Insert(0) moves the existing node object, so its children travel
@@ -116,7 +116,7 @@ public class CategoryFunctions : ICategoryFunctions
                 tree.IndustrySegments.Insert(0, topItemIndustrySegment);
 
                 var topItemMainCategory =
-                    topItemIndustrySegment.MainCategories.FirstOrDefault(mc => mc.Id == mainCategory.Id);
+                    topItemIndustrySegment.MainCategories.FirstOrDefault(mc => mc.BhId == mainCategory.BhId);
 
                 if (topItemMainCategory != null)
                 {
@@ -152,16 +152,15 @@ public class CategoryFunctions : ICategoryFunctions
         {
             var tree = await GetFullCategoryTree();
             var mainCategory = await GetMainCategoryByBhId(bhId);
-            var selectedIndustrySegment = await GetIndustrySegmentByMainCategoryId(mainCategory.Id);
 
-            var topItemIndustrySegment = tree.IndustrySegments.FirstOrDefault(iSTree => iSTree.Id == selectedIndustrySegment.Id);
+            var topItemIndustrySegment = tree.IndustrySegments.FirstOrDefault(iSTree => iSTree.MainCategories.Any(mc => mc.BhId == mainCategory.BhId));
             if (topItemIndustrySegment != null)
             {
                 tree.IndustrySegments.Remove(topItemIndustrySegment);
                 tree.IndustrySegments.Insert(0, topItemIndustrySegment);
 
                 var topItemMainCategory =
-                    topItemIndustrySegment.MainCategories.FirstOrDefault(mc => mc.Id == mainCategory.Id);
+                    topItemIndustrySegment.MainCategories.FirstOrDefault(mc => mc.BhId == mainCategory.BhId);
 
                 if (topItemMainCategory != null)
                 {
