@@ -74,6 +74,20 @@ public class FieldTests : DatabaseTest
     }
 
     [Fact]
+    public async Task UpdateFieldTypeZero_ARefusalKeepsTheStoredRows_AnEmptyListLeavesNone()
+    {
+        var a = await Number("A", 1);
+        var f1 = await _fields.CreateFieldTypeZero("F1", "", "", false, false, [Row("+", a.Id)]);
+        var f2 = await _fields.CreateFieldTypeZero("F2", "", "", false, false, [Row("+", f1.Id)]);
+
+        await Assert.ThrowsAsync<Exception>(() => _fields.UpdateFieldTypeZero(f1.Id, "F1", "", "", false, false, [Row("+", a.Id), Row("*", f2.Id)]));
+        Assert.Equal([("+", "A")], FormulaRows(f1.Id));
+
+        await _fields.UpdateFieldTypeZero(f1.Id, "F1", "", "", false, false, []);
+        Assert.Empty(FormulaRows(f1.Id));
+    }
+
+    [Fact]
     public async Task TypeOne_BothCreatesUpdateDelete()
     {
         var byValues = await _fields.CreateFieldTypeOne("N1", "d", "Gesamt", false, 12.5m);

@@ -950,8 +950,8 @@ public class FieldFunctions: IFieldFunctions
         }
 
         // The father and child arguments are swapped: the query asks whether each value's field
-        // has this field as a formula child. If none does, all formula rows are replaced. The
-        // replace runs once per value, each time rewriting the full list.
+        // has this field as a formula child. Only if none does are all formula rows replaced,
+        // once, after every value has been checked.
         for (var i = 0; i < values.Count; i++)
         {
             var sql = "select * from tbl_fields_fields where father = @father and child = @child";
@@ -961,18 +961,7 @@ public class FieldFunctions: IFieldFunctions
                                                                       child = id
                                                                   });
 
-            if (existsFieldFields.Count == 0)
-            {
-                var deleteFieldFieldSql = "delete from tbl_fields_fields where father = @id";
-                await _db.SaveData(deleteFieldFieldSql, new { id });
-
-                if (await CreateFieldFields(id, values) != 1)
-                {
-                    _db.Rollback();
-                    throw new Exception("Formular creation failed");
-                }
-            }
-            else
+            if (existsFieldFields.Count != 0)
             {
                 // Aborts if any chosen child already contains this field as a direct child. That
                 // would create a direct cycle.
@@ -980,9 +969,15 @@ public class FieldFunctions: IFieldFunctions
                 throw new Exception("Das zu bearbeitende Feld ich Bestandteil " +
                                     "eines anderen Feldes innerhalb dieser Formel.");
             }
-            
-            
-            
+        }
+
+        var deleteFieldFieldSql = "delete from tbl_fields_fields where father = @id";
+        await _db.SaveData(deleteFieldFieldSql, new { id });
+
+        if (await CreateFieldFields(id, values) != 1)
+        {
+            _db.Rollback();
+            throw new Exception("Formular creation failed");
         }
 
         return await GetFieldTypeZeroById(id);
