@@ -99,6 +99,20 @@ public class CloneTests : DatabaseTest
     }
 
     [Fact]
+    public async Task CloneReport_ARefusedCloneLeavesNoOpenTransactionForTheNextWrite()
+    {
+        var a = await _fields.CreateFieldTypeOne("A", "", "", false, 1m);
+        var report = await _reports.CreateReportAsync(new ReportModel { Name = new string('B', 250) });
+        await _reports.CreateReportFieldConfig(0, report, a.Id, "#000001", false, false, false, "#FFFFFF");
+
+        await Assert.ThrowsAnyAsync<Exception>(() => _clone.CloneReport(report, new CloneOptions()));
+        await _clone.CloneField(a.Id, new CloneOptions());
+
+        Assert.Equal(2, Rows<int>("SELECT ID FROM tbl_fields").Count);
+        Assert.Single(Rows<int>("SELECT ID FROM tbl_reports"));
+    }
+
+    [Fact]
     public void SearchAndReplace_AppliesReplacementsInOrder_SkipsEmptyKeys()
     {
         var options = new CloneOptions { Replacements = new() { ["A"] = "B", ["B"] = "C", [""] = "x" } };

@@ -134,6 +134,7 @@ namespace DataAccess.Clone.Classes
             }
             catch (Exception ex)
             {
+                _db.Rollback();
                 Console.WriteLine(ex);
                 throw;
             }
