@@ -60,27 +60,14 @@ public class FieldTests : DatabaseTest
     }
 
     [Fact]
-    public async Task UpdateFieldTypeZero_RefusesRowWhoseFieldHoldsTheEditedField()
-    {
-        var a = await Number("A", 1);
-        var inner = await _fields.CreateFieldTypeZero("Inner", "", "", false, false, [Row("+", a.Id)]);
-        var outer = await _fields.CreateFieldTypeZero("Outer", "", "", false, false, [Row("+", inner.Id)]);
-
-        var error = await Assert.ThrowsAsync<Exception>(() =>
-            _fields.UpdateFieldTypeZero(inner.Id, "Inner", "", "", false, false, [Row("+", outer.Id)]));
-
-        Assert.Contains("Bestandteil eines anderen Feldes", error.Message);
-        Assert.Equal([a.Id], (await _fields.GetFieldTypeZeroById(inner.Id)).Childs.Select(c => c.Field.Id));
-    }
-
-    [Fact]
     public async Task UpdateFieldTypeZero_ARefusalKeepsTheStoredRows_AnEmptyListLeavesNone()
     {
         var a = await Number("A", 1);
         var f1 = await _fields.CreateFieldTypeZero("F1", "", "", false, false, [Row("+", a.Id)]);
         var f2 = await _fields.CreateFieldTypeZero("F2", "", "", false, false, [Row("+", f1.Id)]);
 
-        await Assert.ThrowsAsync<Exception>(() => _fields.UpdateFieldTypeZero(f1.Id, "F1", "", "", false, false, [Row("+", a.Id), Row("*", f2.Id)]));
+        var error = await Assert.ThrowsAsync<Exception>(() => _fields.UpdateFieldTypeZero(f1.Id, "F1", "", "", false, false, [Row("+", a.Id), Row("*", f2.Id)]));
+        Assert.Contains("Bestandteil eines anderen Feldes", error.Message);
         Assert.Equal([("+", "A")], FormulaRows(f1.Id));
 
         await _fields.UpdateFieldTypeZero(f1.Id, "F1", "", "", false, false, []);
