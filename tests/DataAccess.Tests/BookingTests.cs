@@ -74,11 +74,11 @@ public class BookingTests : DatabaseTest
     [Fact]
     public async Task GetBankAccounts_ReadsAccountsWithOpeningBalance()
     {
-        Insert("INSERT INTO konten(konto, startsaldo) VALUES ('DE01', 1500.25), ('DE02', -20)");
+        Insert("INSERT INTO konten(konto, startsaldo) VALUES ('DE01', 1234567.89), ('DE02', -20)");
 
         var accounts = await new BankAccountFunctions(Db).GetBankAccounts();
 
-        Assert.Equal([("DE01", 1500.25f), ("DE02", -20f)], accounts.Select(a => (a.Konto, a.StartSaldo)));
+        Assert.Equal([("DE01", 1234567.89m), ("DE02", -20m)], accounts.Select(a => (a.Konto, a.StartSaldo)));
     }
 
     [Fact]

@@ -6,5 +6,5 @@ namespace DataAccess.BankAccounts.Model;
 public class BankAccount
 {
     public string Konto { get; set; } = string.Empty;
-    public float StartSaldo { get; set; }
+    public decimal StartSaldo { get; set; }
 }
