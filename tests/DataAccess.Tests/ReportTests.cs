@@ -156,9 +156,11 @@ public class ReportTests : DatabaseTest
         Assert.True(await _pages.CheckAnyReportToReportPageRelation());
         var pages = await _pages.GetReportPages();
         Assert.Equal([page, empty], pages.Select(p => p.Id));
-        Assert.Equal([a, b], pages[0].Reports.Select(r => r.Id).Order());
+        Assert.Equal([b, a], pages[0].Reports.Select(r => r.Id));
         Assert.Empty(pages[1].Reports);
         Assert.Equal([1, 0], Rows<int>("SELECT `index` FROM tbl_reportPages_reports ORDER BY id_tbl_reports"));
+        Insert("UPDATE tbl_reportPages_reports SET `index` = 1 - `index`");
+        Assert.Equal([a, b], (await _pages.GetReportPages())[0].Reports.Select(r => r.Id));
 
         await _pages.UpdateReportPage(page, "Neu", 5, [a]);
         var updated = (await _pages.GetReportPages())[0];

@@ -47,9 +47,8 @@ namespace DataAccess.ReportPage.Classes
                 // Iteriere über jede Berichtsseite
                 if (reportPagesResult.Any())
                 {
-                    // Reports come back in the order MySQL chooses; the stored `index` column is
-                    // not used for ordering here.
-                    const string reportsSql = "SELECT R.* FROM tbl_reports R INNER JOIN tbl_reportPages_reports AS RPR ON RPR.id_tbl_reports = R.ID WHERE RPR.id_tbl_reportpages = @reportPageId;";
+                    // Reports come back in the page's stored order (`index`).
+                    const string reportsSql = "SELECT R.* FROM tbl_reports R INNER JOIN tbl_reportPages_reports AS RPR ON RPR.id_tbl_reports = R.ID WHERE RPR.id_tbl_reportpages = @reportPageId ORDER BY RPR.`index`;";
 
                     // One extra query per page, so load time grows with the number of pages.
                     foreach (var reportPage in reportPagesResult)
