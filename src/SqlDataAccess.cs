@@ -92,6 +92,8 @@ namespace DataAccess
             {
                 await using (MySqlConnection conn = new MySqlConnection(_config.GetConnectionString(ConnectionStringName)))
                 {
+                    // Opened here so that Dapper keeps it open and both statements share one session.
+                    await conn.OpenAsync();
                     await conn.ExecuteAsync(sql, parameters);
                     return await conn.QuerySingleAsync<int>("SELECT LAST_INSERT_ID();");
                 }

@@ -3,6 +3,7 @@ using DataAccess.Periods.Classes;
 using DataAccess.ReportPage.Classes;
 using DataAccess.Reports.Classes;
 using DataAccess.Reports.Model;
+using Microsoft.Extensions.Configuration;
 using Xunit;
 
 namespace DataAccess.Tests;
@@ -51,6 +52,18 @@ public class ReportTests : DatabaseTest
         Assert.Equal(("Zahlen neu", true, fixedSpan), (reports[1].Name, reports[1].Weekly, reports[1].IdOfDefaultTimespan));
         Assert.Equal(["Bilanz"], (await _reports.GetByNameRegex("^Bil")).Select(r => r.Name));
         Assert.Equal((true, false), (await _reports.CheckIfReportNameExists("Bilanz"), await _reports.CheckIfReportNameExists("Zahlen")));
+    }
+
+    [Fact]
+    public async Task CreateReport_WithoutAPooledConnection_ReturnsTheNewId()
+    {
+        var config = new ConfigurationBuilder()
+            .AddInMemoryCollection(new Dictionary<string, string?> { ["ConnectionStrings:default"] = ConnectionString + ";Pooling=false" })
+            .Build();
+
+        var id = await new ReportFunctions(new SqlDataAccess(config), _timespans).CreateReportAsync(new ReportModel { Name = "Ohne Pool" });
+
+        Assert.Equal(["Ohne Pool"], Rows<string>("SELECT name FROM tbl_reports WHERE ID = @id", new { id }));
     }
 
     [Fact]
