@@ -322,16 +322,19 @@ public class FieldTests : DatabaseTest
     }
 
     [Fact]
-    public async Task DeleteFieldTypeEightIgnoreRelation_RemovesTheGroupAlsoAsMember()
+    public async Task DeleteFieldTypeEight_BothFormsRemoveTheGroupAlsoAsMember()
     {
         var a = await Number("A", 1);
         var inner = await _fields.CreateFieldTypeEight("Innen", "", "", false, [a], false);
-        var outer = await _fields.CreateFieldTypeEight("Außen", "", "", false, [inner, a], false);
+        var second = await _fields.CreateFieldTypeEight("Zweite", "", "", false, [a], false);
+        var outer = await _fields.CreateFieldTypeEight("Außen", "", "", false, [inner, a, second], false);
 
         await _fields.DeleteFieldTypeEightIgnoreRelation(inner.Id);
+        await _fields.DeleteFieldTypeEight(second.Id);
 
         Assert.Equal([a.Id], Ids((await _fields.GetFieldTypeEightById(outer.Id)).Childs));
         Assert.Equal([a.Id, outer.Id], Ids(await _fields.GetFields()));
+        Assert.Equal([a.Id], Rows<int>("SELECT id_tbl_fields FROM tbl_fieldsTypeEight"));
     }
 
     [Fact]

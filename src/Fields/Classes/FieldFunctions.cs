@@ -2013,15 +2013,15 @@ public class FieldFunctions: IFieldFunctions
     }
     
     /// <summary>
-    /// Unlike DeleteFieldTypeEightIgnoreRelation, this leaves rows where the group is itself a
-    /// member of another group. Because CheckFieldForDelete is called with false, that membership
-    /// does not block the delete.
+    /// Because CheckFieldForDelete is called with false, membership in another group does not
+    /// block the delete; the membership rows are removed with the group.
     /// </summary>
     public async Task<bool> DeleteFieldTypeEight(int id)
     {
         await CheckFieldForDelete(id, false);
         await DeleteFieldTypeEightConfig(id);
         await DeleteFieldTypeEightValue(id);
+        await DeleteFieldTypeEightAsChild(id);
         await DeleteBasicField(id);
         
         return true;
