@@ -87,7 +87,7 @@ public class CategoryTests : DatabaseTest
         Assert.Equal(("Kosten", _costs), ((await _categories.GetMainCategoryByBhId(_forestCosts)).MainCategoryName, (await _categories.GetMainCategoryByBhId(_forestCosts)).Id));
         Assert.Equal(_fieldRevenue, (await _categories.GetMainCategoryBySubCategoryId(_wheat)).BhId);
 
-        Assert.Equal(["Benzin", "Dünger", "Gerste", "Holz", "Weizen"], (await _categories.GetAllSubCategories()).Select(s => s.SubCategoryName));
+        Assert.Equal([("Benzin", "K5"), ("Dünger", "K3"), ("Gerste", "K2"), ("Holz", "K4"), ("Weizen", "K1")], (await _categories.GetAllSubCategories()).Select(s => (s.SubCategoryName, s.CategoryId)));
         Assert.Equal([("Benzin", "K5"), ("Dünger", "K3")], (await _categories.GetSubCategories("Forst", "Kosten")).Select(s => (s.SubCategoryName, s.CategoryId)));
         Assert.Equal(("Weizen", "K1"), ((await _categories.GetSubCategoryById(_wheat)).SubCategoryName, (await _categories.GetSubCategoryById(_wheat)).CategoryId));
         await Assert.ThrowsAsync<Exception>(() => _categories.GetSubCategoryById(999));

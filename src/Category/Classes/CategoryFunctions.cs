@@ -487,10 +487,8 @@ order by MainCategoryName;";
     {
         try
         {
-            // CategoryId is not aliased here, so kategorie_ID is only mapped if the model's
-            // property name matches it.
             string sql =
-                @"SELECT u.unterkategorie as SubCategoryName, u.ID, u.kategorie_ID 
+                @"SELECT u.unterkategorie as SubCategoryName, u.ID, u.kategorie_ID as CategoryId 
 FROM unterkategorien AS u 
 JOIN betriebszweige_hauptkategorien AS bh ON u.id_betriebszweige_hauptkategorien = bh.ID 
 JOIN betriebszweige AS b ON bh.id_betriebszweige = b.ID 
