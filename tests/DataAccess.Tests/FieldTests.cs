@@ -302,6 +302,7 @@ public class FieldTests : DatabaseTest
         Assert.Equal([1.5f], (await _fields.GetFieldTypeFiveValues(series.Id, from, to)).Select(v => v.Value));
         Assert.Equal(3.5m, await _fields.GetFieldTypeFiveValueSum(series.Id, from, new DateOnly(2024, 2, 29)));
         Assert.Equal(500m + 1000 + 100 + 50 + 7, await _fields.GetFieldTypeSixValueSum(account.Id, to));
+        Assert.Equal(500m, await _fields.GetFieldTypeSixValueSum(account.Id, new DateOnly(2023, 1, 1)));
         Assert.Equal(7m, await _fields.GetFieldTypeSevenValueSumById(uncategorised.Id, from, to));
     }
 

@@ -1801,9 +1801,9 @@ public class FieldFunctions: IFieldFunctions
     public async Task<decimal> GetFieldTypeSixValueSum(int fieldId, DateOnly enddate)
     {
         // Account balance up to enddate: the account's opening balance plus all transactions
-        // booked on or before that date. If the account has no transactions, sum is NULL, and NULL
-        // plus the balance stays NULL.
-        var sql = "select (sum(Betrag) + (select k.startsaldo from tbl_fields f " +
+        // booked on or before that date. Without transactions the sum counts as 0, so the
+        // opening balance alone is returned.
+        var sql = "select (coalesce(sum(Betrag), 0) + (select k.startsaldo from tbl_fields f " +
                   "join tbl_fieldsTypeSix fs on f.ID = fs.id_tbl_fields " +
                   "join konten k on fs.id_konten = k.konto where f.ID = @fieldId)) as SUM from transaktionen " +
                   "where Kontonumme = (select k.konto from tbl_fields f " +
