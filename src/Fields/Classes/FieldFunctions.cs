@@ -1890,10 +1890,9 @@ public class FieldFunctions: IFieldFunctions
             throw new ArgumentException("No data found for given fieldId " + fieldId + " -> ", nameof(fieldId));
         }
 
-        // Members are returned without index ordering, so their order is whatever the database
-        // returns.
+        // Members are returned in their stored order (`index`).
         var subSql = "select f.* from tbl_fieldsTypeEight fe join tbl_fields f on fe.id_tbl_fields = f.ID " +
-                     "where fe.typeEightField = @fieldId";
+                     "where fe.typeEightField = @fieldId order by fe.`index`";
         
         var subResult = await _db.LoadData<FieldModel, object>(subSql, new { fieldId });
 
