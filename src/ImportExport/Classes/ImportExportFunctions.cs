@@ -71,9 +71,9 @@ public partial class ImportExportFunctions : IImportExportFunctions
 
     public async Task ImportHreFile(Stream file, ExportType exportType, bool copyFields = false)
     {
+        string tempDirectory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
         try 
         {
-            string tempDirectory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(tempDirectory);
 
             // A trailing separator is appended so the prefix check below compares whole directory
@@ -94,14 +94,20 @@ public partial class ImportExportFunctions : IImportExportFunctions
                     {
                         throw new InvalidDataException("Der Dateipfad im Archiv ist ungültig.");
                     }
+                    // A folder entry only names a folder; files in subfolders get theirs created.
+                    if (fileOfZip.Name == "")
+                    {
+                        continue;
+                    }
+                    Directory.CreateDirectory(Path.GetDirectoryName(filePath)!);
                     await using (var entryStream = fileOfZip.Open())
                     await using (var fileStream = new FileStream(filePath, FileMode.Create))
                     {
                         await entryStream.CopyToAsync(fileStream);
                     }
                 
-                    // The entry has already been written to disk before its extension is checked,
-                    // so a non-.hre entry leaves a file behind and aborts the whole import.
+                    // The entry has already been written to disk before its extension is checked;
+                    // a non-.hre entry aborts the whole import.
                     // Entries are handled in archive order, and entries imported earlier in the
                     // loop are already committed by then.
                     if (!fileOfZip.Name.EndsWith(".hre"))
@@ -143,6 +149,13 @@ public partial class ImportExportFunctions : IImportExportFunctions
             // Exception carrying only the inner message, so callers cannot tell the cause apart by
             // type.
             throw new Exception("Fehler bei der Verarbeitung der ZIP-Datei: " + e.Message);
+        }
+        finally
+        {
+            if (Directory.Exists(tempDirectory))
+            {
+                Directory.Delete(tempDirectory, true);
+            }
         }
     }
 
