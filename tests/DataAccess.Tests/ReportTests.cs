@@ -164,11 +164,12 @@ public class ReportTests : DatabaseTest
         var b = await Report("B");
         Assert.False(await _pages.CheckAnyReportToReportPageRelation());
 
+        Insert("INSERT INTO tbl_icons(class) VALUES ('i1'), ('i2'), ('i3'), ('i4'), ('i5')");
         var page = await _pages.CreateReportPage("Übersicht", 3, [b, a]);
         var empty = await _pages.CreateReportPage("Leer", 4, []);
         Assert.True(await _pages.CheckAnyReportToReportPageRelation());
         var pages = await _pages.GetReportPages();
-        Assert.Equal([page, empty], pages.Select(p => p.Id));
+        Assert.Equal([(page, 3, "i3"), (empty, 4, "i4")], pages.Select(p => (p.Id, p.IconId, p.Icon)));
         Assert.Equal([b, a], pages[0].Reports.Select(r => r.Id));
         Assert.Empty(pages[1].Reports);
         Assert.Equal([1, 0], Rows<int>("SELECT `index` FROM tbl_reportPages_reports ORDER BY id_tbl_reports"));
@@ -179,7 +180,7 @@ public class ReportTests : DatabaseTest
         var updated = (await _pages.GetReportPages())[0];
         Assert.Equal("Neu", updated.Name);
         Assert.Equal([a], updated.Reports.Select(r => r.Id));
-        Assert.Equal([5, 4], Rows<int>("SELECT id_tbl_icons FROM tbl_reportPages"));
+        Assert.Equal(5, updated.IconId);
 
         await _pages.DeleteReportPage(page);
         Assert.Equal([empty], (await _pages.GetReportPages()).Select(p => p.Id));

@@ -41,7 +41,7 @@ namespace DataAccess.ReportPage.Classes
         {
             try
             {
-                const string reportPageSql = "SELECT * FROM tbl_reportPages;";
+                const string reportPageSql = "SELECT RP.*, RP.id_tbl_icons AS IconId, I.class AS Icon FROM tbl_reportPages RP LEFT JOIN tbl_icons I ON I.ID = RP.id_tbl_icons;";
                 var reportPagesResult = await _db.LoadData<Model.ReportPageModel, object>(reportPageSql, new { });
 
                 // Iteriere über jede Berichtsseite
