@@ -34,11 +34,13 @@ public abstract class DatabaseTest
             conn.Execute($"DROP DATABASE IF EXISTS `{database}`; CREATE DATABASE `{database}` CHARACTER SET utf8mb4; USE `{database}`; {schema}");
         }
 
-        var config = new ConfigurationBuilder()
-            .AddInMemoryCollection(new Dictionary<string, string?> { ["ConnectionStrings:default"] = ConnectionString })
-            .Build();
-        Db = new SqlDataAccess(config);
+        Db = Access(ConnectionString);
     }
+
+    /// <summary>One SqlDataAccess on the given connection string, built as a caller of the library builds it.</summary>
+    protected static SqlDataAccess Access(string connectionString) => new(new ConfigurationBuilder()
+        .AddInMemoryCollection(new Dictionary<string, string?> { ["ConnectionStrings:default"] = connectionString })
+        .Build());
 
     /// <summary>Writes rows the library has no job for (categories, bookings …); returns the new id.</summary>
     protected static int Insert(string sql, object? parameters = null)

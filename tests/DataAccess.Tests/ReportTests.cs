@@ -3,7 +3,6 @@ using DataAccess.Periods.Classes;
 using DataAccess.ReportPage.Classes;
 using DataAccess.Reports.Classes;
 using DataAccess.Reports.Model;
-using Microsoft.Extensions.Configuration;
 using Xunit;
 
 namespace DataAccess.Tests;
@@ -57,11 +56,7 @@ public class ReportTests : DatabaseTest
     [Fact]
     public async Task CreateReport_WithoutAPooledConnection_ReturnsTheNewId()
     {
-        var config = new ConfigurationBuilder()
-            .AddInMemoryCollection(new Dictionary<string, string?> { ["ConnectionStrings:default"] = ConnectionString + ";Pooling=false" })
-            .Build();
-
-        var id = await new ReportFunctions(new SqlDataAccess(config), _timespans).CreateReportAsync(new ReportModel { Name = "Ohne Pool" });
+        var id = await new ReportFunctions(Access(ConnectionString + ";Pooling=false"), _timespans).CreateReportAsync(new ReportModel { Name = "Ohne Pool" });
 
         Assert.Equal(["Ohne Pool"], Rows<string>("SELECT name FROM tbl_reports WHERE ID = @id", new { id }));
     }
