@@ -490,7 +490,7 @@ public partial class ImportExportFunctions : IImportExportFunctions
     
     private async Task<ExportData> BuildFields(List<FieldModel> fields, ExportData data)
     {
-        return await FieldsToUnstructedFieldList(data, fields);
+        return await FieldsToUnstructuredFieldList(data, fields);
     }
 
     public async Task<RenamingResult> CleanNamingOfReportAndFields()

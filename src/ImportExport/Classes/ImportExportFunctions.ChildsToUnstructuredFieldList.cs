@@ -17,7 +17,7 @@ namespace DataAccess.ImportExport.Classes
         /// <summary>
         /// Walks depth first, so each field is followed by its nested children in the list.
         /// </summary>
-        private async Task ChildsToUnstructedFieldList(ExportData? data, int searchForFieldId)
+        private async Task ChildsToUnstructuredFieldList(ExportData? data, int searchForFieldId)
         {
             var tempFieldDefinition = await _fieldFunctions.GetFieldById(searchForFieldId);
             dynamic listeMitPropertys = await _fieldFunctions.GetFieldWithDetails(tempFieldDefinition);
@@ -44,7 +44,7 @@ namespace DataAccess.ImportExport.Classes
                             // the details is added to the list as it is.
                             if (childs.Field.Id != 0)
                             {
-                                await ChildsToUnstructedFieldList(data, childs.Field.Id);
+                                await ChildsToUnstructuredFieldList(data, childs.Field.Id);
                             }
                             else if (data.UnstructuredFields != null)
                             {
@@ -59,7 +59,7 @@ namespace DataAccess.ImportExport.Classes
                         {
                             // Table children are identified by their own Id, while form children
                             // use the Id of their Field.
-                            await ChildsToUnstructedFieldList(data, childs.Id);
+                            await ChildsToUnstructuredFieldList(data, childs.Id);
                         }
                     }
                 }

@@ -10,7 +10,7 @@ public partial class ImportExportFunctions : IImportExportFunctions
     /// already present, and returns the same data instance. A field that cannot be loaded aborts
     /// the whole call.
     /// </summary>
-    private async Task<ExportData> FieldsToUnstructedFieldList(ExportData data, List<FieldModel> fields)
+    private async Task<ExportData> FieldsToUnstructuredFieldList(ExportData data, List<FieldModel> fields)
     {
         try
         {
@@ -43,7 +43,7 @@ public partial class ImportExportFunctions : IImportExportFunctions
                         // A child with Id 0 cannot be looked up, so it is added as it stands.
                         if (f.Field.Id != 0)
                         {
-                            await ChildsToUnstructedFieldList(data, f.Field.Id);
+                            await ChildsToUnstructuredFieldList(data, f.Field.Id);
                         }
                         else
                         {
@@ -53,7 +53,7 @@ public partial class ImportExportFunctions : IImportExportFunctions
                     else if (field.Id_tbl_fieldTypes == (int)DataAccess.Models.Fields.FieldTypes.SubTable &&
                              !ExistFieldInUnstructuredFields(data, f.Id))
                     {
-                        await ChildsToUnstructedFieldList(data, f.Id);
+                        await ChildsToUnstructuredFieldList(data, f.Id);
                     }
                 }
             }

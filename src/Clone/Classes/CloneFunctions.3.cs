@@ -1,8 +1,0 @@
-using DataAccess.Clone.Model;
-
-namespace DataAccess.Clone.Classes
-{
-    public partial class CloneFunctions : ICloneFunctions
-    {
-    }
-}

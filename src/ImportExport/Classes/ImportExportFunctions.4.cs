@@ -1,5 +1,0 @@
-namespace DataAccess.ImportExport.Classes;
-
-public partial class ImportExportFunctions : IImportExportFunctions
-{
-}
