@@ -1,7 +1,7 @@
 using DataAccess.Fields.Classes;
 using DataAccess.Fields.Model;
 using DataAccess.ImportExport.Model;
-using DataAccess.Tables.Classes;
+using DataAccess.Models.Fields;
 using Microsoft.Extensions.Configuration;
 using Microsoft.VisualBasic;
 using MySql.Data.MySqlClient;
@@ -29,13 +29,13 @@ namespace DataAccess.ImportExport.Classes
                 data.UnstructuredFields.Add(listeMitPropertys);
             }
 
-            // Only form and table fields have children to collect; other field types end after
+            // Only formula and group fields have children to collect; other field types end after
             // being added.
-            if (tempFieldDefinition.Id_tbl_fieldTypes == (int)FieldTypesEnum.FORM || tempFieldDefinition.Id_tbl_fieldTypes == (int)FieldTypesEnum.TABLE)
+            if (tempFieldDefinition.Id_tbl_fieldTypes == (int)FieldTypes.Formula || tempFieldDefinition.Id_tbl_fieldTypes == (int)FieldTypes.Group)
             {
                 foreach (var childs in listeMitPropertys.Childs)
                 {
-                    if (tempFieldDefinition.Id_tbl_fieldTypes == (int)FieldTypesEnum.FORM)
+                    if (tempFieldDefinition.Id_tbl_fieldTypes == (int)FieldTypes.Formula)
                     {
                         //Verhindern das die Property schon in der Liste liegt
                         if (!ExistFieldInUnstructuredFields(data, childs.Field.Id))
@@ -52,12 +52,12 @@ namespace DataAccess.ImportExport.Classes
                             }
                         }
                     }
-                    else if (tempFieldDefinition.Id_tbl_fieldTypes == (int)FieldTypesEnum.TABLE)
+                    else if (tempFieldDefinition.Id_tbl_fieldTypes == (int)FieldTypes.Group)
                     {
                         //Verhindern das die Property schon in der Liste liegt
                         if (!ExistFieldInUnstructuredFields(data, childs.Id))
                         {
-                            // Table children are identified by their own Id, while form children
+                            // Group children are identified by their own Id, while formula children
                             // use the Id of their Field.
                             await ChildsToUnstructuredFieldList(data, childs.Id);
                         }

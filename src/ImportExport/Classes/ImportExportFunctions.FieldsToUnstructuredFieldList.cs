@@ -2,11 +2,12 @@ namespace DataAccess.ImportExport.Classes;
 
 using DataAccess.Fields.Model;
 using DataAccess.ImportExport.Model;
+using DataAccess.Models.Fields;
 
 public partial class ImportExportFunctions : IImportExportFunctions
 {
     /// <summary>
-    /// Adds each field and its table or sub-table children to data.UnstructuredFields, skipping ids
+    /// Adds each field and its formula or group children to data.UnstructuredFields, skipping ids
     /// already present, and returns the same data instance. A field that cannot be loaded aborts
     /// the whole call.
     /// </summary>
@@ -28,16 +29,16 @@ public partial class ImportExportFunctions : IImportExportFunctions
                     data.UnstructuredFields?.Add(baseField);
                 }
 
-                if (field.Id_tbl_fieldTypes != (int)DataAccess.Models.Fields.FieldTypes.Table &&
-                    field.Id_tbl_fieldTypes != (int)DataAccess.Models.Fields.FieldTypes.SubTable)
+                if (field.Id_tbl_fieldTypes != (int)FieldTypes.Formula &&
+                    field.Id_tbl_fieldTypes != (int)FieldTypes.Group)
                 {
                     continue;
                 }
 
                 foreach (var f in baseField.Childs)
                 {
-                    // Table children are keyed by f.Field.Id, sub-table children by f.Id.
-                    if (field.Id_tbl_fieldTypes == (int)DataAccess.Models.Fields.FieldTypes.Table &&
+                    // Formula children are keyed by f.Field.Id, group children by f.Id.
+                    if (field.Id_tbl_fieldTypes == (int)FieldTypes.Formula &&
                         !ExistFieldInUnstructuredFields(data, f.Field.Id))
                     {
                         // A child with Id 0 cannot be looked up, so it is added as it stands.
@@ -50,7 +51,7 @@ public partial class ImportExportFunctions : IImportExportFunctions
                             data.UnstructuredFields?.Add(f.Field);
                         }
                     }
-                    else if (field.Id_tbl_fieldTypes == (int)DataAccess.Models.Fields.FieldTypes.SubTable &&
+                    else if (field.Id_tbl_fieldTypes == (int)FieldTypes.Group &&
                              !ExistFieldInUnstructuredFields(data, f.Id))
                     {
                         await ChildsToUnstructuredFieldList(data, f.Id);
