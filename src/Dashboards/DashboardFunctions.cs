@@ -408,7 +408,7 @@ namespace DataAccess.Dashboards
             {
                 string sqlInsertNewCellField = @"insert into tbl_dashbaordCells_fields (id_tbl_dashboardCells, id_tbl_fields, color) values(@cellId, @fieldId, @color)";
 
-                return await _db.SaveDataAndGetId(sqlInsertNewCellField, new { cellId, fieldId, color }); ;
+                return await _db.SaveDataAndGetId(sqlInsertNewCellField, new { cellId, fieldId, color });
             }
             catch (Exception ex)
             {

@@ -14,7 +14,6 @@ public partial class CloneFunctions : ICloneFunctions{
     /// </summary>
     public async Task CloneField(int fieldId, Dictionary<int,int> references, Dictionary<int, List<int>> typeZeroSolved, CloneOptions? options){ // options ist optional (kann auch null sein)
         try{
-            await Task.Delay(0);
             // An id of 0 is an operator-only formula row: it is recorded as mapping to 0 and
             // nothing else is created for it. Callers check references first, so it is added once.
             if(fieldId == 0){

@@ -36,7 +36,7 @@ namespace DataAccess.Clone.Classes
         /// Clones every field of the report, then the report row, its field configs and its
         /// timespans. It commits once at the end and returns the reloaded copy.
         /// </summary>
-        public async Task<DataAccess.Reports.Model.ReportModel> CloneReport(int reportId, CloneOptions options)
+        public async Task<ReportModel> CloneReport(int reportId, CloneOptions options)
         {
             try
             {

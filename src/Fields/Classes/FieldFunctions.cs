@@ -766,8 +766,7 @@ public class FieldFunctions: IFieldFunctions
 
         if (todo.Count != 0)
         {
-            var test =  await SortFields(todo, sortedFields);
-            return test;
+            return await SortFields(todo, sortedFields);
         }
         return sortedFields;
     }

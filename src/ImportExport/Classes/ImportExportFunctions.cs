@@ -500,7 +500,6 @@ public partial class ImportExportFunctions : IImportExportFunctions
         _db.BeginOrUseTransaction();
         try
         {
-            await Task.Delay(0);
             RenamingResult resultOfRenaming = new (new (), new ());
 
             Dictionary<int, string> nameConvertions = _namingConventionService.GetDefaultNamingConvention();

@@ -73,11 +73,11 @@ namespace DataAccess.Fields.Classes.Services
 
             if (checkFieldEight)
             {
-                var test = await IsFieldUsedInATypeEightField(id);
+                var typeEightFields = await IsFieldUsedInATypeEightField(id);
 
                 // An empty string means no referencing field was found.
-                if (test != "")
-                    throw new Exception($"Das Feld mit der Id {id} kann nicht gelöscht werden, weil es folgenden Feldern zugeordnet ist: " + test);
+                if (typeEightFields != "")
+                    throw new Exception($"Das Feld mit der Id {id} kann nicht gelöscht werden, weil es folgenden Feldern zugeordnet ist: " + typeEightFields);
             }
         }
 
