@@ -222,7 +222,7 @@ namespace DataAccess.Reports.Classes
         #endregion
 
 
-        private async Task<int> GetMaxIdFromFieldTable()
+        private async Task<int> GetMaxIdFromReportTable()
         {
             string query = @"SELECT MAX(ID) as ID FROM tbl_reports;";
 

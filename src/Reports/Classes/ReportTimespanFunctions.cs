@@ -30,11 +30,11 @@ namespace DataAccess.Reports.Classes
                     fixedEnddate
                 });
 
-            return await GetMaxIdFromFieldTable();
+            return await GetMaxIdFromReportTimespanTable();
         }
 
 
-        private async Task<int> GetMaxIdFromFieldTable()
+        private async Task<int> GetMaxIdFromReportTimespanTable()
         {
             string query = @"SELECT MAX(ID) as ID FROM tbl_reportTimespans;";
 

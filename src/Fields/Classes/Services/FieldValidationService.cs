@@ -39,15 +39,15 @@ namespace DataAccess.Fields.Classes.Services
         /// </summary>
         private async Task<string> IsFieldUsedInATypeEightField(int fieldId)
         {
-            string sqlLookUpInFormula = @"SELECT f.* FROM (SELECT * FROM tbl_fieldsTypeEight WHERE id_tbl_fields = @fieldId) ff JOIN tbl_fields f on ff.typeEightField = f.ID;";
+            string sqlLookUpInTypeEightFields = @"SELECT f.* FROM (SELECT * FROM tbl_fieldsTypeEight WHERE id_tbl_fields = @fieldId) ff JOIN tbl_fields f on ff.typeEightField = f.ID;";
 
-            var lookUpInFormulasRows = await _db.LoadData<FieldModel, dynamic>(sqlLookUpInFormula, new { fieldId });
+            var lookUpInTypeEightFieldsRows = await _db.LoadData<FieldModel, dynamic>(sqlLookUpInTypeEightFields, new { fieldId });
 
-            if (lookUpInFormulasRows.Count > 0)
+            if (lookUpInTypeEightFieldsRows.Count > 0)
             {
                 string typeEightFields = "";
 
-                foreach (FieldModel fieldModel in lookUpInFormulasRows)
+                foreach (FieldModel fieldModel in lookUpInTypeEightFieldsRows)
                 {
                     typeEightFields += fieldModel.Name + ", ";
                 }
