@@ -2012,17 +2012,12 @@ public class FieldFunctions: IFieldFunctions
     
     /// <summary>
     /// Because CheckFieldForDelete is called with false, membership in another group does not
-    /// block the delete; the membership rows are removed with the group.
+    /// block the delete; the membership rows are removed with the group, the same way
+    /// DeleteFieldTypeEightIgnoreRelation removes them.
     /// </summary>
     public async Task<bool> DeleteFieldTypeEight(int id)
     {
-        await CheckFieldForDelete(id, false);
-        await DeleteFieldTypeEightConfig(id);
-        await DeleteFieldTypeEightValue(id);
-        await DeleteFieldTypeEightAsChild(id);
-        await DeleteBasicField(id);
-        
-        return true;
+        return await DeleteFieldTypeEightIgnoreRelation(id);
     }
 
     public async Task<bool> DeleteFieldTypeEightIgnoreRelation(int id)
